@@ -13,11 +13,12 @@ namespace FaceRecognition
 {
     class facefunctions
     {
+        static string server { get { return Environment.GetEnvironmentVariable("FACERECOG_SERVER") ?? "https://www.melveria.example"; } }
 
         public static string getemaillist(string email, string pass)
         {
             string Base64Encoded;
-            string req = "https://www.melveria.example/facerecog";
+            string req = server + "/facerecog";
 
             faceapis.getemailrequest compareitem = new faceapis.getemailrequest();
             RestRequest request = new RestRequest();
@@ -46,7 +47,7 @@ namespace FaceRecognition
         public static string getcampaignlist(string email, string pass)
         {
             string Base64Encoded;
-            string req = "https://www.melveria.example/facerecog";
+            string req = server + "/facerecog";
 
             faceapis.getcampaignrequest compareitem = new faceapis.getcampaignrequest();
             RestRequest request = new RestRequest();
@@ -75,7 +76,7 @@ namespace FaceRecognition
         public static string getidcampaignlist(string email, string pass, string campaign)
         {
             string Base64Encoded;
-            string req = "https://www.melveria.example/facerecog";
+            string req = server + "/facerecog";
 
             faceapis.getidcampaignrequest compareitem = new faceapis.getidcampaignrequest();
             RestRequest request = new RestRequest();
@@ -105,7 +106,7 @@ namespace FaceRecognition
 
         public static string facecompare(string email, string pass, string apitype, string campaign, string refno, Int32 stationid, string imgencoded)
         {
-            string req = "https://www.melveria.example/facerecog";
+            string req = server + "/facerecog";
 
             faceapis.getcomparerequest compareitem = new faceapis.getcomparerequest();
             RestRequest request = new RestRequest();
@@ -142,7 +143,7 @@ namespace FaceRecognition
         public static string setlockstate(string email, string pass, string id, string state)
         {
             string Base64Encoded;
-            string req = "https://www.melveria.example/facerecog";
+            string req = server + "/facerecog";
 
             faceapis.setlockrequest compareitem = new faceapis.setlockrequest();
             RestRequest request = new RestRequest();
@@ -173,7 +174,7 @@ namespace FaceRecognition
         public static string getlocks(string email, string pass, string stationid)
         {
             string Base64Encoded;
-            string req = "https://www.melveria.example/facerecog";
+            string req = server + "/facerecog";
 
             faceapis.getlockrequest compareitem = new faceapis.getlockrequest();
             RestRequest request = new RestRequest();
@@ -273,7 +274,7 @@ namespace FaceRecognition
 
         public static string getresendpass(string email)
         {
-            string req = "https://www.melveria.example/Campaign";
+            string req = server + "/Campaign";
 
             faceapis.getresendpassrequest compareitem = new faceapis.getresendpassrequest();
             RestRequest request = new RestRequest();
@@ -302,7 +303,7 @@ namespace FaceRecognition
         public static string putiid(string email, string pass, string id, string stationid)
         {
             string Base64Encoded;
-            string req = "https://www.melveria.example/Campaign";
+            string req = server + "/Campaign";
 
             faceapis.getidrequest compareitem = new faceapis.getidrequest();
             RestRequest request = new RestRequest();
