@@ -32,7 +32,7 @@ namespace FaceRecognition
             request.Resource = "/faceapi8_sa_client2.php";
             string json1 = JsonConvert.SerializeObject(new { data_arr = Base64Encoded });
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
@@ -61,7 +61,7 @@ namespace FaceRecognition
             request.Resource = "/faceapi10_sa_client_face.php";
             string json1 = JsonConvert.SerializeObject(new { data_arr = Base64Encoded });
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
@@ -92,7 +92,7 @@ namespace FaceRecognition
             request.Resource = "/faceapi11_sa_client.php";
             string json1 = JsonConvert.SerializeObject(new { data_arr = Base64Encoded });
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
@@ -127,7 +127,7 @@ namespace FaceRecognition
             request.Resource = "/facescanchkb64api.php";
             string json1 = json;
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
 
             request.RequestFormat = DataFormat.Json;
@@ -159,7 +159,7 @@ namespace FaceRecognition
             request.Resource = "/updatelokcstateapi.php";
             string json1 = JsonConvert.SerializeObject(new { data_arr = Base64Encoded });
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
@@ -189,7 +189,7 @@ namespace FaceRecognition
             request.Resource = "/faceapi242_sa_client_sid.php";
             string json1 = JsonConvert.SerializeObject(new { data_arr = Base64Encoded });
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
@@ -236,14 +236,14 @@ namespace FaceRecognition
                 request1.Resource = "/zeroconf/switch";
                 string json3 = json2;
 
-                var _client_pri = new RestClient(req);
+                using var _client_pri = new RestClient(req);
 
 
                 request1.RequestFormat = DataFormat.Json;
                 request1.AddHeader("Content-Type", "application/json");
                 request1.AddJsonBody(json3);
-                response = _client_pri.Execute(request1);
                 request1.AddHeader("X-Requested-With", "XMLHttpRequest");
+                response = _client_pri.Execute(request1);
             }
             else
             {
@@ -262,7 +262,7 @@ namespace FaceRecognition
                 }
 
                 RestRequest request = new RestRequest();
-                var _client_pri = new RestClient(req);
+                using var _client_pri = new RestClient(req);
 
                 request.Method = Method.Get;
                 request.Resource = "/" + sid1;
@@ -287,7 +287,7 @@ namespace FaceRecognition
             request.Resource = "/b4trackqrresendapps.php";
             string json1 = json;
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
 
             request.RequestFormat = DataFormat.Json;
@@ -319,12 +319,13 @@ namespace FaceRecognition
             string minute;
             string second;
 
-            year = System.DateTime.Parse(System.DateTime.Now.ToString()).Year.ToString();
-            month = System.DateTime.Parse(System.DateTime.Now.ToString()).Month.ToString();
-            day = System.DateTime.Parse(System.DateTime.Now.ToString()).Day.ToString();
-            hour = System.DateTime.Parse(System.DateTime.Now.ToString()).Hour.ToString();
-            minute = System.DateTime.Parse(System.DateTime.Now.ToString()).Minute.ToString();
-            second = System.DateTime.Parse(System.DateTime.Now.ToString()).Second.ToString();
+            System.DateTime now = System.DateTime.Parse(System.DateTime.Now.ToString());
+            year = now.Year.ToString();
+            month = now.Month.ToString();
+            day = now.Day.ToString();
+            hour = now.Hour.ToString();
+            minute = now.Minute.ToString();
+            second = now.Second.ToString();
 
             compareitem.year = year;
             compareitem.month = month.PadLeft(2,'0');
@@ -339,7 +340,7 @@ namespace FaceRecognition
             request.Resource = "/qrscanchkthinapi.php";
             string json1 = JsonConvert.SerializeObject(new { data_arr = Base64Encoded });
 
-            var _client_pri = new RestClient(req);
+            using var _client_pri = new RestClient(req);
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
