@@ -74,8 +74,7 @@ namespace FaceRecognition
 
         public struct putlocklrequest
         {
-            string d;
-            public string deviceid { get { return d; } set { d = value; } }
+            public string deviceid { get; set; }
 
             public switchstruct data;
         }
@@ -138,16 +137,12 @@ namespace FaceRecognition
 
         public struct getcompareresponse2
         {
-            string s0;
-            string s1;
-            string s2;
-            Int32 s3;
             public result[] result;
 
-            public string status { get { return s0; } set { s0 = value; } }
-            public string errcode { get { return s1; } set { s1 = value; } }
-            public string statusmsg { get { return s2; } set { s2 = value; } }
-            public Int32 matchmax { get { return s3; } set { s3 = value; } }
+            public string status { get; set; }
+            public string errcode { get; set; }
+            public string statusmsg { get; set; }
+            public Int32 matchmax { get; set; }
 
 
         }
@@ -191,14 +186,11 @@ namespace FaceRecognition
         }
         public struct getidcampaignresponse
         {
-            string s0;
-            string s1;
-            Int32 s2;
             public idnresult data;
 
-            public string status { get { return s0; } set { s0 = value; } }
-            public string errcode { get { return s1; } set { s1 = value; } }
-            public Int32 maxcount { get { return s2; } set { s2 = value; } }
+            public string status { get; set; }
+            public string errcode { get; set; }
+            public Int32 maxcount { get; set; }
 
         }
         public struct idnresult
