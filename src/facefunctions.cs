@@ -121,18 +121,16 @@ namespace FaceRecognition
 
 
             var json = JsonConvert.SerializeObject(compareitem);
-            string Base64Encoded = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(json));
 
             request.Method = Method.Post;
             request.Resource = "/facescanchkb64api.php";
-            string json1 = json;
 
             using var _client_pri = new RestClient(req);
 
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
-            request.AddJsonBody(json1);
+            request.AddJsonBody(json);
             request.AddHeader("X-Requested-With", "XMLHttpRequest");
             RestResponse response = _client_pri.Execute(request);
 
@@ -234,14 +232,13 @@ namespace FaceRecognition
                 json2 = json2.Replace("switch1","switch");
                 request1.Method = Method.Post;
                 request1.Resource = "/zeroconf/switch";
-                string json3 = json2;
 
                 using var _client_pri = new RestClient(req);
 
 
                 request1.RequestFormat = DataFormat.Json;
                 request1.AddHeader("Content-Type", "application/json");
-                request1.AddJsonBody(json3);
+                request1.AddJsonBody(json2);
                 request1.AddHeader("X-Requested-With", "XMLHttpRequest");
                 response = _client_pri.Execute(request1);
             }
@@ -285,14 +282,13 @@ namespace FaceRecognition
 
             request.Method = Method.Post;
             request.Resource = "/b4trackqrresendapps.php";
-            string json1 = json;
 
             using var _client_pri = new RestClient(req);
 
 
             request.RequestFormat = DataFormat.Json;
             request.AddHeader("Content-Type", "application/json");
-            request.AddJsonBody(json1);
+            request.AddJsonBody(json);
             request.AddHeader("X-Requested-With", "XMLHttpRequest");
             RestResponse response = _client_pri.Execute(request);
 
@@ -319,7 +315,7 @@ namespace FaceRecognition
             string minute;
             string second;
 
-            System.DateTime now = System.DateTime.Parse(System.DateTime.Now.ToString());
+            System.DateTime now = System.DateTime.Now;
             year = now.Year.ToString();
             month = now.Month.ToString();
             day = now.Day.ToString();
@@ -478,8 +474,6 @@ namespace FaceRecognition
 
         public static List<CameraDevice> GetAllConnectedCameras()
         {
-            List<CameraDevice> cameraDevices = new List<CameraDevice>();
-
             DsDevice[] capDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
 
             int openCvId = 0;
